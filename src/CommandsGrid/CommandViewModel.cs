@@ -8,7 +8,7 @@ namespace TelteRo.CommandsGrid
   /// Read-only wrapper over a plugin command; removal is only requested through an event, and the
   /// owning list does the removal.
   /// </summary>
-  public class CommandViewModel : Connector.MVVM.WrappedViewModelBase<TelteRo.Modularity.Commands.ReadOnlyPluginCommand>
+  public class CommandViewModel : TelteRo.MVVM.WrappedViewModelBase<TelteRo.Modularity.Commands.ReadOnlyPluginCommand>
   {
     RelayCommand requestRemoveCommand;
 

@@ -19,7 +19,7 @@ namespace TelteRo.DEV
 		/// </summary>
 		private void ConnectorToken_Click(object sender, RoutedEventArgs e)
 		{
-			var configuration = new ConnectorTokenConfigurationDialog();
+			var configuration = new ConnectorSettingsDialog();
 
 			configuration.ShowDialog();
 		}

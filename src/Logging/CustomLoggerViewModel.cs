@@ -103,9 +103,9 @@ namespace TelteRo.Logging
 				var messages = Messages;
 				lock (messages) {
 					// The oldest entry sits at the end because new ones are inserted at index 0.
-					// The check runs before the insert, so the list reaches MaxMsgCount + 2
-					// entries before it is trimmed.
-					if (messages.Count > MaxMsgCount + 1) {
+					// It is dropped before the insert, so the list never holds more than
+					// MaxMsgCount entries.
+					if (messages.Count >= MaxMsgCount) {
 						messages.RemoveAt(Messages.Count - 1);
 					}
 

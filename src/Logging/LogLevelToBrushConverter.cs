@@ -24,15 +24,15 @@ namespace TelteRo.Logging
             {
                 // Levels are compared by identity, so only these exact levels turn red, not every
                 // level above Error.
-                if (level == log4net.Core.Level.Error ||
-                    level == log4net.Core.Level.Critical ||
-                    level == log4net.Core.Level.Fatal ||
-                    level == log4net.Core.Level.Emergency ||
-                    level == log4net.Core.Level.Alert)
+                if (level == global::log4net.Core.Level.Error ||
+                    level == global::log4net.Core.Level.Critical ||
+                    level == global::log4net.Core.Level.Fatal ||
+                    level == global::log4net.Core.Level.Emergency ||
+                    level == global::log4net.Core.Level.Alert)
                 {
                     result = Brushes.Red;
                 }
-                else if (level == log4net.Core.Level.Warn)
+                else if (level == global::log4net.Core.Level.Warn)
                 {
                     result = Brushes.DarkOrange;
                 }

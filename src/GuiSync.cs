@@ -1,0 +1,39 @@
+namespace TelteRo
+{
+	using System;
+	using System.Threading;
+	using System.Windows.Threading;
+
+	/// <summary>
+	/// Runs calls on the GUI thread once a dispatcher is registered; before that, and on the GUI
+	/// thread itself, calls run at once.
+	/// </summary>
+	public static class GuiSync
+	{
+		private static Dispatcher guiDispatcher;
+		private static int uiThreadId = -1;
+
+		public static void ChangeGuiDispatcher(Dispatcher dispatcher)
+		{
+			guiDispatcher = dispatcher;
+		}
+
+		public static void MarkThisThreadAsUI()
+		{
+			uiThreadId = Thread.CurrentThread.ManagedThreadId;
+		}
+
+		public static void SyncCall(Action action)
+		{
+			Dispatcher dispatcher = guiDispatcher;
+			if (dispatcher == null || Thread.CurrentThread.ManagedThreadId == uiThreadId)
+			{
+				action();
+				return;
+			}
+
+			// Mono's Dispatcher has no Invoke(Action), so the delegate overload is used.
+			dispatcher.Invoke((Delegate)action);
+		}
+	}
+}
