@@ -10,6 +10,7 @@ namespace TelteRo
 	/// </summary>
 	public static class GuiSync
 	{
+		private static readonly object syncRoot = new object();
 		private static Dispatcher guiDispatcher;
 		private static int uiThreadId = -1;
 
@@ -26,9 +27,21 @@ namespace TelteRo
 		public static void SyncCall(Action action)
 		{
 			Dispatcher dispatcher = guiDispatcher;
-			if (dispatcher == null || Thread.CurrentThread.ManagedThreadId == uiThreadId)
+			if (Thread.CurrentThread.ManagedThreadId == uiThreadId)
 			{
 				action();
+				return;
+			}
+
+			if (dispatcher == null)
+			{
+				// With no GUI thread yet, the lock still runs the calls one at a time, as that
+				// thread would.
+				lock (syncRoot)
+				{
+					action();
+				}
+
 				return;
 			}
 

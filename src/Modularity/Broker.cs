@@ -24,7 +24,7 @@ namespace TelteRo.Modularity
 		private string platformAddress;
 		private bool isLoggedIn;
 		private bool isDownloadingCommands;
-		private int downloadFlag;
+		private readonly object downloadLock = new object();
 
 		public event EventHandler<ValueChangeEventArgs<bool>> IsLoggedInChanged;
 
@@ -114,8 +114,9 @@ namespace TelteRo.Modularity
 
 		private void DownloadCommands()
 		{
-			// One download at a time; a request while one runs is covered by it.
-			X.FlaggedAction(ref this.downloadFlag, () =>
+			// One download at a time; a request while one runs waits for its turn, since the
+			// running one may have asked the platform before the newest commands arrived there.
+			lock (this.downloadLock)
 			{
 				this.IsDownloadingCommands = true;
 				try
@@ -132,10 +133,7 @@ namespace TelteRo.Modularity
 							Data = (string)x["Data"],
 						})
 						.ToArray();
-					if (commands.Length > 0)
-					{
-						this.Plugins.AddCommands(commands);
-					}
+					this.Plugins.AddCommands(commands);
 				}
 				catch (WebException exc) when ((exc.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.Unauthorized)
 				{
@@ -151,7 +149,7 @@ namespace TelteRo.Modularity
 				{
 					this.IsDownloadingCommands = false;
 				}
-			});
+			}
 		}
 
 		private string Get(string path)

@@ -34,33 +34,37 @@ namespace TelteRo.Modularity
 		}
 
 		/// <summary>
-		/// Takes the commands as Pending; a command whose id is already held is ignored.
+		/// Takes the commands and queues them as Pending for the worker; a command whose id is
+		/// already held is ignored.
 		/// </summary>
 		public void AddCommands(params ReadOnlyPluginCommand[] newCommands)
 		{
-			var added = new List<ReadOnlyPluginCommand>();
+			ReadOnlyPluginCommand[] added;
 			lock (this.syncRoot)
 			{
-				foreach (ReadOnlyPluginCommand command in newCommands)
-				{
-					if (this.commands.Any(x => x.Id == command.Id))
-					{
-						continue;
-					}
+				added = newCommands.Where(x => this.commands.All(y => y.Id != x.Id)).ToArray();
+				this.commands.AddRange(added);
+			}
 
+			// Reported as received before the worker can see them, so that no change of theirs
+			// is reported ahead of their arrival.
+			this.OnCommandsChanged(added);
+
+			lock (this.syncRoot)
+			{
+				foreach (ReadOnlyPluginCommand command in added)
+				{
 					command.State = PluginCommandState.Pending;
-					this.commands.Add(command);
-					added.Add(command);
 				}
 
-				if (added.Count > 0 && !this.isWorking)
+				if (added.Length > 0 && !this.isWorking)
 				{
 					this.isWorking = true;
 					Task.Run(() => this.RunPendingCommands());
 				}
 			}
 
-			this.OnCommandsChanged(added.ToArray());
+			this.OnCommandsChanged(added);
 		}
 
 		/// <summary>

@@ -43,7 +43,7 @@ namespace TelteRo.Modularity
 					types = exc.Types.Where(x => x != null).ToArray();
 				}
 
-				foreach (Type type in types.Where(x => typeof(PluginBase).IsAssignableFrom(x) && !x.IsAbstract))
+				foreach (Type type in types.Where(IsPluginClass))
 				{
 					if (this.plugins.Any(x => x.GetType() == type))
 					{
@@ -104,6 +104,19 @@ namespace TelteRo.Modularity
 			}
 
 			this.CommandsCleared.Raise(this, EventArgs.Empty);
+		}
+
+		private static bool IsPluginClass(Type type)
+		{
+			try
+			{
+				return typeof(PluginBase).IsAssignableFrom(type) && !type.IsAbstract;
+			}
+			catch (TypeLoadException)
+			{
+				// A type with WPF fields or bases cannot load under Mono; it is no plug-in.
+				return false;
+			}
 		}
 
 		private void Plugin_CommandsChanged(object sender, ReadOnlyPluginCommandEventArgs e)

@@ -3,6 +3,7 @@ namespace Modules.PrintingModule
 	using System;
 	using System.Drawing;
 	using System.Drawing.Printing;
+	using System.Linq;
 
 	using TelteRo;
 	using TelteRo.Modularity;
@@ -17,14 +18,14 @@ namespace Modules.PrintingModule
 
 		protected override void ExecuteCommand(ReadOnlyPluginCommand command)
 		{
+			if (!PrinterSettings.InstalledPrinters.Cast<string>().Contains(command.DeviceName))
+			{
+				throw new InvalidOperationException("Printer '{0}' does not exist.".ToInvariantFormat(command.DeviceName));
+			}
+
 			using (var document = new PrintDocument())
 			{
 				document.PrinterSettings.PrinterName = command.DeviceName;
-				if (!document.PrinterSettings.IsValid)
-				{
-					throw new InvalidOperationException("Printer '{0}' does not exist.".ToInvariantFormat(command.DeviceName));
-				}
-
 				document.DocumentName = command.DisplayName ?? command.Id;
 				string[] lines = (command.Data ?? string.Empty).Replace("\r\n", "\n").Split('\n');
 				int nextLine = 0;
