@@ -106,6 +106,21 @@ namespace TelteRo.Tests
     }
 
     [Fact]
+    public void ADownloadThePlatformRefusesLogsOutAndRequestsANewToken()
+    {
+      var vm = this.Connect(Token);
+      int requests = 0;
+      vm.ConnectorTokenRequested += (s, e) => requests++;
+      ConnectorSettings.Instance.ConnectorToken = "revoked-token";
+      this.broker.ReloadSettings();
+
+      vm.RefreshCommand.Execute(null);
+
+      WaitUntil(() => requests > 0 && !vm.IsLoggedIn, "the refused download to log out and ask for a token");
+      Assert.False(this.broker.IsLoggedIn);
+    }
+
+    [Fact]
     public void AChangedTokenClearsThePreviousConnectorsCommands()
     {
       var vm = this.Connect(Token);

@@ -139,7 +139,10 @@ namespace TelteRo.Modularity
 				{
 					this.Log.Warn("The platform refused the connector token.");
 					this.IsLoggedIn = false;
-					this.LoginFailed.Raise(this, EventArgs.Empty);
+
+					// The window asks for a new token in answer, which it can only do on its own
+					// thread.
+					GuiSync.SyncCall(() => this.LoginFailed.Raise(this, EventArgs.Empty));
 				}
 				catch (Exception exc)
 				{

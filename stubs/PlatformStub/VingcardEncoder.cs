@@ -42,7 +42,7 @@ namespace PlatformStub
 						return; // stopped
 					}
 
-					Task.Run(() => this.Serve(client));
+					_ = Task.Run(() => this.Serve(client));
 				}
 			});
 		}
