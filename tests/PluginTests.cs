@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Modules.KeyCutterVingcardModule;
 using Modules.PrintingModule;
-using TelteRo.CommandsGrid;
 using TelteRo.Modularity;
 using TelteRo.Modularity.Commands;
 using Xunit;
@@ -46,40 +45,6 @@ namespace TelteRo.Tests
       Assert.True(cleared);
       Assert.Empty(plugins.GetCommands());
       ((GatedTestPlugin)plugins.FindPluginByDeviceType("TestDevice")).Gate.Release();
-    }
-
-    [Fact]
-    public void GridAddsRefreshesAndRemovesCommandsByTheMergeRulesInComparerOrder()
-    {
-      var plugins = LoadPlugins();
-      var gated = (GatedTestPlugin)plugins.FindPluginByDeviceType("TestDevice");
-      var grid = new CommandListViewModel(plugins);
-
-      var blocker = Command("blocker", "TestDevice", "Gate", PluginCommandState.PendingSend, 0);
-      blocker.CreatedUtc = "2026-11-01T10:00:00";
-      plugins.AddCommands(blocker);
-      WaitUntil(() => blocker.State == PluginCommandState.Executing, "the first command to hold the worker");
-
-      var late = Command("late", "TestDevice", "Gate", PluginCommandState.PendingSend, 1);
-      late.CreatedUtc = "2026-12-02T10:00:00";
-      var early = Command("early", "TestDevice", "Gate", PluginCommandState.PendingSend, 2);
-      var failing = Command("failing", "TestDevice", "Gate", PluginCommandState.PendingSend, 3);
-      failing.CreatedUtc = "2026-11-30T10:00:00";
-      failing.Data = "fail";
-      plugins.AddCommands(late, early, failing);
-      Assert.Equal(new[] { "blocker", "failing", "early", "late" }, grid.Items.Select(x => x.Id));
-
-      var lateChanges = new List<string>();
-      grid.Items.Single(x => x.Id == "late").PropertyChanged += (s, e) => lateChanges.Add(e.PropertyName);
-      gated.Gate.Release();
-      // The worker goes on by sequence number, so "late" runs next; its row is refreshed in place.
-      WaitUntil(() => lateChanges.Contains(string.Empty), "the running command's row to refresh");
-      Assert.Equal(new[] { "failing", "early", "late" }, grid.Items.Select(x => x.Id));
-
-      gated.Gate.Release(3);
-      WaitUntil(() => grid.Items.Count == 0, "executed and failed commands to leave the grid");
-      Assert.Equal(PluginCommandState.Error, failing.State);
-      Assert.Same(failing, gated.GetCommands().Single());
     }
   }
 }

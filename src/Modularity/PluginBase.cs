@@ -60,7 +60,7 @@ namespace TelteRo.Modularity
 				if (added.Length > 0 && !this.isWorking)
 				{
 					this.isWorking = true;
-					Task.Run(() => this.RunPendingCommands());
+					Task.Factory.StartNew(this.RunPendingCommands, TaskCreationOptions.LongRunning);
 				}
 			}
 
