@@ -45,8 +45,9 @@ namespace TelteRo
 				return;
 			}
 
-			// Mono's Dispatcher has no Invoke(Action), so the delegate overload is used.
-			dispatcher.Invoke((Delegate)action);
+			// Posted, not waited for: a caller that holds a lock (log4net holds its appender's)
+			// would otherwise wait for a GUI thread that may be waiting for that lock.
+			dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
 		}
 	}
 }

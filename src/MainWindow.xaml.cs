@@ -131,7 +131,7 @@ namespace TelteRo
       App.CurrentApp.RestartApplicationRequested += CurrentApp_RestartApplicationRequested;
 
       this.icoNotification.Icon = MainAppResources.App_16x16;
-      this.icoNotification.TrayLeftMouseDoubleClick += IcoNotification_TrayMouseDoubleClick;
+      this.icoNotification.TrayMouseDoubleClick += IcoNotification_TrayMouseDoubleClick;
 
       // The settings dialog is offered when no token is stored or the broker is not logged in.
       if (string.IsNullOrWhiteSpace(ConnectorSettings.Instance.ConnectorToken) || App.CurrentApp.Broker.IsLoggedIn == false)

@@ -37,21 +37,31 @@ namespace TelteRo.Tests
       return this.viewModel;
     }
 
-    private ReadOnlyPluginCommand Queue(string deviceType, string device, string data)
+    private string Post(string deviceType, string device, string data)
     {
-      string id = (string)Platform.QueueCommand(Token, new JObject
+      return (string)Platform.QueueCommand(Token, new JObject
       {
         ["DisplayName"] = data,
         ["DeviceTypeName"] = deviceType,
         ["DeviceName"] = device,
         ["Data"] = data,
       })["Id"];
+    }
+
+    // One refresh, which also reloads the list from the plug-ins, for all the posted commands.
+    private ReadOnlyPluginCommand[] Download(params string[] ids)
+    {
       this.viewModel.RefreshCommand.Execute(null);
-      WaitUntil(() => { lock (this.changes) { return this.changes.Any(x => x.Id == id); } }, "the command to reach its plug-in");
+      WaitUntil(() => { lock (this.changes) { return ids.All(id => this.changes.Any(x => x.Id == id)); } }, "the commands to reach their plug-ins");
       lock (this.changes)
       {
-        return this.changes.First(x => x.Id == id);
+        return ids.Select(id => this.changes.First(x => x.Id == id)).ToArray();
       }
+    }
+
+    private ReadOnlyPluginCommand Queue(string deviceType, string device, string data)
+    {
+      return this.Download(this.Post(deviceType, device, data)).Single();
     }
 
     private DeviceCommandViewModel[] Listed(string deviceType, string device)
@@ -73,9 +83,13 @@ namespace TelteRo.Tests
       Assert.Equal("1", this.logins.Single().EnterpriseId);
       Assert.Equal("Hotel A", this.logins.Single().EnterpriseName);
 
-      var key = this.Queue("KeyCutterVingcard", "Encoder", "ROOM=101;CHECKOUT=2099-01-01T11:00;GUEST=Smith");
-      var refused = this.Queue("KeyCutterVingcard", "Encoder", "CHECKOUT=2099-01-01T11:00");
-      var printed = this.Queue("Printer", "No such printer", "Welcome to Hotel A");
+      var queued = this.Download(
+        this.Post("KeyCutterVingcard", "Encoder", "ROOM=101;CHECKOUT=2099-01-01T11:00;GUEST=Smith"),
+        this.Post("KeyCutterVingcard", "Encoder", "CHECKOUT=2099-01-01T11:00"),
+        this.Post("Printer", "No such printer", "Welcome to Hotel A"));
+      var key = queued[0];
+      var refused = queued[1];
+      var printed = queued[2];
       WaitUntil(() => key.IsRemoved && refused.State == PluginCommandState.Error && printed.State == PluginCommandState.Error, "the devices to answer");
 
       Assert.Equal(PluginCommandState.Executed, key.State);
@@ -83,6 +97,12 @@ namespace TelteRo.Tests
       Assert.Contains("No such printer", printed.ClientSideErrorMessage);
       Assert.Equal(new[] { refused.Id }, this.Listed("KeyCutterVingcard", "Encoder").Select(x => x.Id));
       Assert.Equal(PluginCommandState.Error, this.Listed("Printer", "No such printer").Single().State);
+
+      // A dismissed error stays dismissed: the refresh does not list it again.
+      this.Listed("KeyCutterVingcard", "Encoder").Single().CancelCommand.Execute(null);
+      vm.RefreshCommand.Execute(null);
+      Assert.Empty(this.Listed("KeyCutterVingcard", "Encoder"));
+      Assert.DoesNotContain(refused, this.plugins.GetCommands());
     }
 
     [Fact]

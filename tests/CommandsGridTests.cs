@@ -41,7 +41,7 @@ namespace TelteRo.Tests
       gated.Gate.Release(3);
       WaitUntil(() => grid.Items.Count == 0, "executed and failed commands to leave the grid");
       Assert.Equal(PluginCommandState.Error, failing.State);
-      Assert.Same(failing, gated.GetCommands().Single());
+      Assert.Empty(gated.GetCommands());
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 using global::log4net;
 using global::log4net.Core;
 using Newtonsoft.Json.Linq;
@@ -33,6 +34,38 @@ namespace TelteRo.Tests
       Assert.Contains("message 309", viewModel.Messages[0].Message);
       Assert.Same(viewModel.Messages[0], viewModel.LastMessage);
       Assert.StartsWith(viewModel.Messages[0].Message + Environment.NewLine + viewModel.Messages[1].Message, viewModel.AllMessages);
+    }
+
+    [Fact]
+    public void AWorkerThatLogsWhileTheGuiThreadLogsTooGoesOnAndBothMessagesArrive()
+    {
+      var viewModel = new CustomLoggerViewModel();
+      Dispatcher dispatcher = null;
+      var gui = new Thread(() =>
+      {
+        dispatcher = Dispatcher.CurrentDispatcher;
+        Dispatcher.Run();
+      }) { IsBackground = true };
+      gui.Start();
+      WaitUntil(() => dispatcher != null, "the GUI thread's dispatcher");
+      GuiSync.ChangeGuiDispatcher(dispatcher);
+      try
+      {
+        // The GUI thread logs while the worker's message is still in log4net's appender.
+        dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+        {
+          Thread.Sleep(300);
+          this.log.Info("from the GUI thread");
+        }));
+        var worker = new Thread(() => this.log.Info("from a worker")) { IsBackground = true };
+        worker.Start();
+        Assert.True(worker.Join(TimeSpan.FromSeconds(5)), "The worker waited for the GUI thread.");
+        WaitUntil(() => viewModel.Messages.Count(x => x.Message.Contains("from ")) == 2, "both messages in the log window");
+      }
+      finally
+      {
+        GuiSync.ChangeGuiDispatcher(null);
+      }
     }
 
     [Fact]

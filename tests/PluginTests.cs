@@ -35,7 +35,8 @@ namespace TelteRo.Tests
       // A command the plug-in already holds is not taken again.
       plugins.AddCommands(Command("t", "TestDevice", "Gate", PluginCommandState.PendingSend));
 
-      Assert.Same(printed, plugins.FindPluginByDeviceType("Printer").GetCommands().Single());
+      // Only the printer plug-in reports a missing printer; the failed command then leaves it.
+      WaitUntil(() => printed.ClientSideErrorMessage?.Contains("No such printer") == true, "the printer plug-in to run it");
       Assert.Same(tested, plugins.FindPluginByDeviceType("TestDevice").GetCommands().Single());
       Assert.DoesNotContain(unknown, plugins.GetCommands());
 

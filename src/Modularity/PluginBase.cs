@@ -140,9 +140,11 @@ namespace TelteRo.Modularity
 					this.Log.Warn(exc.Message, exc);
 					lock (this.syncRoot)
 					{
-						// Kept, so the user sees the error until dismissing it.
+						// Leaves the plug-in, as an Executed one does; IsRemoved stays false, so the
+						// list shows the error until the user dismisses it.
 						command.ClientSideErrorMessage = exc.Message;
 						command.State = PluginCommandState.Error;
+						this.commands.Remove(command);
 					}
 				}
 
