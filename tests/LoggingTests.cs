@@ -60,7 +60,7 @@ namespace TelteRo.Tests
         var worker = new Thread(() => this.log.Info("from a worker")) { IsBackground = true };
         worker.Start();
         Assert.True(worker.Join(TimeSpan.FromSeconds(5)), "The worker waited for the GUI thread.");
-        WaitUntil(() => viewModel.Messages.Count(x => x.Message.Contains("from ")) == 2, "both messages in the log window");
+        WaitUntil(() => { lock (viewModel.Messages) { return viewModel.Messages.Count(x => x.Message.Contains("from ")) == 2; } }, "both messages in the log window");
       }
       finally
       {
