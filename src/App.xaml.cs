@@ -188,6 +188,9 @@ namespace TelteRo
 			if (e.Handled) { return; }
 
 			this.Log.Exception(e.Exception);
+			// Handled, so the exception does not also end the process and reach
+			// CurrentDomain_UnhandledException; the restart shuts down with exit code 1.
+			e.Handled = true;
 			this.RestartSync();
 		}
 

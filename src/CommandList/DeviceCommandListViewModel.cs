@@ -33,9 +33,13 @@ namespace TelteRo.CommandList
 
     public void Clear()
     {
-      // Clearing is done on the GUI thread because the collection is bound to the view.
+      // Clearing is done on the GUI thread because the collection is bound to the view. Clear
+      // raises Reset with no OldItems, so the types are unhooked here first.
       GuiSync.SyncCall(() =>
-          DeviceTypes.Clear());
+      {
+        UnhookItems(DeviceTypes);
+        DeviceTypes.Clear();
+      });
     }
 
     public DeviceCommandViewModel UpdateOrCreateCommand(Modularity.Commands.ReadOnlyPluginCommand cmd)

@@ -25,6 +25,7 @@ namespace TelteRo.Logging
 		private ObservableCollection<CustomLoggerMessage> messages;
 		private CustomLoggerMessage lastMessage;
 		private Timer removeMessageTimer;
+		private DateTime lastMessageTime;
 
 		public CustomLoggerViewModel()
 		{
@@ -116,6 +117,7 @@ namespace TelteRo.Logging
 				    LastMessage = msg;
                     // Setting Interval and starting again restarts the countdown, so a burst of
                     // messages keeps the latest one shown.
+                    lastMessageTime = DateTime.Now;
                     removeMessageTimer.Interval = RemoveMessageTimerInterval;
 					removeMessageTimer.Start();
 				}
@@ -127,9 +129,18 @@ namespace TelteRo.Logging
 
 		private void Timer_Elapsed(object sender, ElapsedEventArgs e)
 		{
-			LastMessage = GetDefaultMessage();
+			// Run where the messages are shown, so the two cannot interleave; an elapse signalled
+			// before the latest message is stale and leaves it and its restarted timer alone.
+			GuiSync.SyncCall(() =>
+			{
+				if (e.SignalTime <= lastMessageTime) {
+					return;
+				}
 
-			removeMessageTimer.Stop();
+				LastMessage = GetDefaultMessage();
+
+				removeMessageTimer.Stop();
+			});
 		}
 
 		private CustomLoggerMessage GetDefaultMessage()
