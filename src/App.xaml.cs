@@ -105,8 +105,7 @@ namespace TelteRo
 		public string GetStartDirPath()
 		{
 			string execPath = Assembly.GetEntryAssembly().Location;
-			string binPath = Path.GetDirectoryName(execPath);
-			return binPath;
+			return Path.GetDirectoryName(execPath);
 		}
 
 		public bool RequestRestart()
@@ -143,8 +142,7 @@ namespace TelteRo
 		{
 			// Always returns the path in one pair of quotes, with any existing outer quotes
 			// stripped first: C:\A B\l.exe and "C:\A B\l.exe" both become "C:\A B\l.exe".
-			string quotedPath = "\"{0}\"".ToInvariantFormat(path.Trim('"'));
-			return quotedPath;
+			return "\"{0}\"".ToInvariantFormat(path.Trim('"'));
 		}
 
 		private void AddStartupKeyToRegistry(string launcherFilePath, string cmdArguments)
@@ -450,9 +448,7 @@ namespace TelteRo
 
 		private Task TryConnectIpcServerAsync()
 		{
-			Task<bool> task = new Task<bool>(this.TryConnectIpcServer);
-
-			return task;
+			return new Task<bool>(this.TryConnectIpcServer);
 		}
 	}
 
@@ -672,8 +668,7 @@ namespace TelteRo
 		private string GetAppWatcherExeFilePath()
 		{
 			string dirPath = App.CurrentApp.GetStartDirPath();
-			string execPath = Path.Combine(dirPath, "TelteRoWatcher.exe");
-			return execPath;
+			return Path.Combine(dirPath, "TelteRoWatcher.exe");
 		}
 
 		private string GetAppWatcherCommandLineArguments()
@@ -687,8 +682,7 @@ namespace TelteRo
 				pid);
 			args = CmdHelper.RemoveValue(args, "/appWatcherPid");
 
-			string str = CmdHelper.ToString(args);
-			return str;
+			return CmdHelper.ToString(args);
 		}
 	}
 }

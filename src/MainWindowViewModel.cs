@@ -76,9 +76,7 @@ namespace TelteRo
 		{
 			GuiSync.SyncCall(() =>
 			{
-				var commands = e.Commands;
-
-				this.UpdateOrCreateCommands(commands);
+				this.UpdateOrCreateCommands(e.Commands);
 			});
 		}
 

@@ -70,8 +70,7 @@ namespace TelteRo.CommandsGrid
       if (n2)
         return 1;
 
-      var cmp = DateTime.Compare(a.Value, b.Value);
-      return cmp;
+      return DateTime.Compare(a.Value, b.Value);
     }
   }
 }

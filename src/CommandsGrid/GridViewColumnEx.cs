@@ -79,7 +79,7 @@ namespace TelteRo.CommandsGrid
 
     private void GridViewColumnEx_WidthChanged(object sender, EventArgs e)
     {
-      var adjusted = AutoAdjustWidth();
+      AutoAdjustWidth();
     }
 
     private void GridViewColumnEx_MinWidthChanged(object sender, EventArgs e)

@@ -48,9 +48,7 @@ namespace TelteRo.MVVM
 				return default(TResult);
 			}
 
-			var result = func(model);
-
-			return result;
+			return func(model);
 		}
 
 		protected virtual void Init()
