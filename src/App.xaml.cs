@@ -97,7 +97,7 @@ namespace TelteRo
 				return null;
 			}
 
-			System.Version version;
+			Version version;
 			Version.TryParse(attr.Version, out version);
 			return version;
 		}
@@ -253,7 +253,7 @@ namespace TelteRo
 			CurrentApp.Log.Info("Installing package '{0}' finished.".ToInvariantFormat(result.PackageVersion));
 
 			// Check whether after installing with this process is being used the newest software.
-			System.Version installedNewestVersion = VersionHelper.FindNewestInstalledVersion();
+			Version installedNewestVersion = VersionHelper.FindNewestInstalledVersion();
 			if (Check.IsNull(installedNewestVersion))
 			{
 				CurrentApp.Log.Warn(new LogMessage(
@@ -263,7 +263,7 @@ namespace TelteRo
 				return;
 			}
 
-			System.Version currentVersion = this.FindCurrentVersion();
+			Version currentVersion = this.FindCurrentVersion();
 			if (Check.IsNull(currentVersion))
 			{
 				CurrentApp.Log.Warn(new LogMessage(

@@ -187,9 +187,8 @@ namespace TelteRo
 			get => this.broker;
 			set
 			{
-				// Comparing as object tests reference identity and ignores any overloaded
-				// equality. Assigning the same broker again does not refresh.
-				if ((object)this.broker == (object)value)
+				// Assigning the same broker again does not refresh.
+				if (this.broker == value)
 				{
 					return; // nothing to do
 				}

@@ -22,17 +22,17 @@ namespace TelteRo.Logging
 
             if (level != null)
             {
-                // Levels are compared by identity, so only these exact levels turn red, not every
-                // level above Error.
-                if (level == global::log4net.Core.Level.Error ||
-                    level == global::log4net.Core.Level.Critical ||
-                    level == global::log4net.Core.Level.Fatal ||
-                    level == global::log4net.Core.Level.Emergency ||
-                    level == global::log4net.Core.Level.Alert)
+                // Levels are compared by value, so only these levels turn red, not every level
+                // above Error.
+                if (level == Level.Error ||
+                    level == Level.Critical ||
+                    level == Level.Fatal ||
+                    level == Level.Emergency ||
+                    level == Level.Alert)
                 {
                     result = Brushes.Red;
                 }
-                else if (level == global::log4net.Core.Level.Warn)
+                else if (level == Level.Warn)
                 {
                     result = Brushes.DarkOrange;
                 }
