@@ -27,25 +27,25 @@ namespace TelteRo.CommandsGrid
       // no other state affects the order.
       var state1 = (x.State == Modularity.Commands.PluginCommandState.IgnoredDuplicate ? -1 : 1);
       var state2 = (y.State == Modularity.Commands.PluginCommandState.IgnoredDuplicate ? -1 : 1);
-      int stateCmp; var cmp = Comparer<int>.Default;
-      stateCmp = cmp.Compare(state1, state2);
-      if (stateCmp != 0)
-        return stateCmp;
+      int result; var cmp = Comparer<int>.Default;
+      result = cmp.Compare(state1, state2);
+      if (result != 0)
+        return result;
 
       // A timestamp that cannot be parsed becomes null and sorts before every parsed time.
       var createdUtc1 = TryParseUtcString(x.CreatedUtc);
       var createdUtc2 = TryParseUtcString(y.CreatedUtc);
-      stateCmp = CompareDateTimes(createdUtc1, createdUtc2);
-      if (stateCmp != 0)
-        return stateCmp;
+      result = CompareDateTimes(createdUtc1, createdUtc2);
+      if (result != 0)
+        return result;
 
-      stateCmp = cmp.Compare(x.SequenceNumber, y.SequenceNumber);
-      if (stateCmp != 0)
-        return stateCmp;
+      result = cmp.Compare(x.SequenceNumber, y.SequenceNumber);
+      if (result != 0)
+        return result;
 
-      stateCmp = System.StringComparer.InvariantCultureIgnoreCase.Compare(x.Id, y.Id);
-      if (stateCmp != 0)
-        return stateCmp;
+      result = System.StringComparer.InvariantCultureIgnoreCase.Compare(x.Id, y.Id);
+      if (result != 0)
+        return result;
 
       return 0;
     }
